@@ -105,7 +105,7 @@ namespace Subassembly
                 {
                     // Any compile error aborts the static constructor, and the compiler errors are
                     // included in the message.
-                    throw new System.ApplicationException("Failed to compile assembly from source!" + cr.Errors.ToString());
+                    throw new System.ApplicationException("Failed to compile assembly from source!" + System.Environment.NewLine + string.Join(System.Environment.NewLine, System.Linq.Enumerable.Cast<System.CodeDom.Compiler.CompilerError>(cr.Errors)));
                 }
             }
         }
