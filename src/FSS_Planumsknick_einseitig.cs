@@ -42,7 +42,6 @@ namespace Subassembly
                     // keep the existing file.
                     if (dllLastModified < templateLastModified) update = true;
                 }
-                else return;
             }
             
             if (update)
@@ -86,8 +85,10 @@ namespace Subassembly
                 // object.
                 _subassemblyProxy = Activator.CreateInstance(type);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // A failed load aborts the static constructor, with the cause as the inner exception.
+                throw new System.ApplicationException("Failed to load the proxy type from " + dllFile + "!", ex);
             }
         }
 

@@ -66,6 +66,9 @@ public class FSS_Planumsknick_einseitigTests : IDisposable
 
         File.SetLastWriteTime(Template, File.GetLastWriteTime(ProxyDll).AddMinutes(1));
         Assert.Contains("Draw" + Values + " changed\n", Run());
+
+        File.Delete(Template);
+        Assert.Contains("Draw" + Values + " changed\n", Run());
     }
 
     [Fact]
