@@ -54,10 +54,7 @@ namespace Subassembly
                 output = output.Replace("%XamlFileName_Proxy%", "a8d4ccfb97d4406892fbbc23ed8370b1");
                 output = output.Replace("%Version_Proxy%", "10.4.524.0");
 
-                string refrences1 = @"System.Windows.Forms.dll";
-                string refrences2 = @"Microsoft.CSharp.dll";
-                string refrences3 = @"System.dll";
-                string[] references = { refrences1, refrences2, refrences3 };
+                string[] references = { @"System.Windows.Forms.dll", @"Microsoft.CSharp.dll", @"System.dll" };
                 
                 // The old file is removed first so the compiler can write the new output to the
                 // same path.
